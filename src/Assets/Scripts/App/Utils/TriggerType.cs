@@ -1,0 +1,8 @@
+namespace App.Utils
+{
+    public enum TriggerType
+    {
+        OneTime,
+        WhileNearby
+    }
+}

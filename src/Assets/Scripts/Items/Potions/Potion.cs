@@ -1,0 +1,7 @@
+namespace App.Items.Potions
+{
+    public abstract class Potion: Item
+    {
+        public Potion(string type) : base(type) { }
+    }
+}
