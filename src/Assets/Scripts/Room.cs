@@ -172,6 +172,7 @@ namespace App.Global
             }
             else
             {
+                Destroy(Instance);
                 SceneManager.LoadScene("Menu");
             }
         }
@@ -305,6 +306,8 @@ namespace App.Global
                 {
                     if (wolf is Wolf wolfCasted)
                     {
+                        wolfCasted.FollowParticipation = -1;
+                        wolfCasted.IsFighting = false;
                         PrefabLoader.DestroyObject(wolfCasted.GameObject);
                         wolfCasted.GameObject = PrefabLoader.Clone(wolfCasted.GetAssociatePrefab(), wolfCasted.X, wolfCasted.Y);
                     }

@@ -9,7 +9,7 @@ namespace App.Controller
      */
     public class Initialization : MonoBehaviour
     {
-        private const string Mode = "prod";
+        private const string Mode = "dev";
 
         /**<summary>
          * On défini l'environement, si le user n'a pas de DeviceToken on lui en crée un

@@ -1,78 +1,81 @@
 using System;
 using App.Global;
-using App.Items;
 using App.Utils;
 using Newtonsoft.Json;
 using UnityEngine;
 
-namespace App.Items
+namespace App.Creatures
 {
     public abstract class Creature : IPositioned
     {
+        public float X { get; set; }
+        public float Y { get; set; }
+        [JsonIgnore]
+        public GameObject GameObject { get; set; }
+        public string Type { get; set; }
+        public TriggerType TriggerType { get; set; }
+        public bool HasTrigged { get; set; }
+        public int CountInteraction { get; set; } = 0;
+
         private double _life;
         public double Life
         {
             get
             {
-                return this._life;
+                return _life;
             }
-
             set
             {
-                this._life = Math.Clamp(value, 0, 100); ;
+                _life = Math.Clamp(value, 0d, 100d);
             }
         }
-        public float X { get; set; }
-        public float Y { get; set; }
-        [JsonIgnore] public GameObject GameObject { get; set; }
-        public string Type { get; set; }
-        public TriggerType TriggerType { get; set; }
-        public bool HasTrigged { get; set; } = false;
-        public int CountInteraction { get; set; }
 
-        public Creature(
-            float x, 
-            float y,
-            double life,
-            string type,
-            TriggerType triggerType
-        ) {
-            this.X = x;
-            this.Y = y;
-            this.Type = type;
-            this.Life = life;
-            this.TriggerType = triggerType;
+        protected Creature(float x, float y, double life, string type, TriggerType triggerType)
+        {
+            X = x;
+            Y = y;
+            Type = type;
+            Life = life;
+            TriggerType = triggerType;
         }
 
         public bool IsNearby(float x, float y)
         {
-            return Calculation.GetDistance(
-                x, y,
-                this.X, this.Y
-            ) < 1;
+            return Calculation.GetDistance(x, y, X, Y) < 1;
         }
 
-        public virtual string GetAssociatePrefab() 
+        public virtual string GetAssociatePrefab()
         {
-            return this.Type;
+            return Type;
         }
 
-        public virtual void Interact(Participation participation) { }
+        public virtual void Interact(Participation participation)
+        {
+            // Nothing.
+        }
+
         public void CheckAndInteract(Participation participation)
         {
-            if (this.IsNearby(participation.Person.X, participation.Person.Y))
+            if (IsNearby(participation.Person.X, participation.Person.Y)  && (CountInteraction % 10 == 0))
             {
                 Interact(participation);
             }
         }
 
-        public virtual void Hit(Creature victim) { }
-
-        public virtual bool TakeDamage(double damage) 
+        public virtual void Hit(Creature victim)
         {
-            this.Life -= damage;
+            // Nothing.
+        }
 
-            return this.Life > 0;
+        public virtual bool TakeDamage(double damage)
+        {
+            Life -= damage;
+            return Life > 0;
+        }
+
+        public virtual void Lives()
+        {
+            // Nothing.
         }
     }
 }

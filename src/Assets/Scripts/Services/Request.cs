@@ -49,7 +49,7 @@ namespace App.Services
             }
         }
 
-        public static async Task<(bool, JObject)> Post(JObject data, string entity)
+        public static async Task<(bool success, JObject content)> Post(JObject data, string entity)
         {
             try
             {
@@ -88,7 +88,7 @@ namespace App.Services
             return JsonConvert.DeserializeObject<Dictionary<string, object>>(data);
         }
 
-        public static async Task<(bool, JObject)> PostDevice()
+        public static async Task<(bool success, JObject content)> PostDevice()
         {
             try
             {
