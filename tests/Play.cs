@@ -46,6 +46,12 @@ namespace Tests
 
         public static void Wait(Task task) => Assert.True(RunUntil(() => task.IsCompleted));
 
+        public static T Wait<T>(Task<T> task)
+        {
+            Wait((Task)task);
+            return task.Result;
+        }
+
         /// The Menu scene with a device, and no Room left from another test.
         public static void Menu()
         {
@@ -113,8 +119,7 @@ namespace Tests
                 ["roomToken"] = roomToken,
                 ["data"] = new JObject { ["Finished"] = false, ["Person"] = JObject.FromObject(new Person(-20f, 12f, 100, null)) }
             }, "/api/participations");
-            Play.Wait(joined);
-            Answer = joined.Result.content;
+            Answer = Play.Wait(joined).content;
             _pusher = new PusherService($"channel-room-{Answer["room"]["id"]}");
             Play.Wait(_pusher.Initialize());
             foreach (var name in new[] { "event-room", "event-newParticipation", "event-participation", "event-wolf", "event-finished", "event-disconnect" })
