@@ -61,7 +61,7 @@ static void Run(string[] command)
             break;
         case "click":
             Object.FindObjectsByType<Button>(FindObjectsSortMode.None)
-                .First(button => button.name.Equals(command[1], StringComparison.OrdinalIgnoreCase)).onClick.Invoke();
+                .FirstOrDefault(button => button.name.Equals(command[1], StringComparison.OrdinalIgnoreCase))?.onClick.Invoke();
             break;
         case "hold":
             var held = command[1].Split(' ');
