@@ -44,7 +44,7 @@ namespace Tests
             Assert.Contains("Campfire(Clone)", names);
             var me = Play.Me.GameObject;
             Assert.Equal("Chaperon(Clone)", me.name);
-            Assert.NotNull(me.GetComponent<PlayerMovement>());
+            Assert.Same(me, Object.FindFirstObjectByType<PlayerMovement>().gameObject);
             Assert.Same(me.transform, Object.FindFirstObjectByType<CinemachineCamera>().Follow);
         }
 

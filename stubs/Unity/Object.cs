@@ -99,11 +99,6 @@ namespace UnityEngine
             }
             return component;
         }
-
-        public T GetComponent<T>()
-        {
-            return components.OfType<T>().FirstOrDefault();
-        }
     }
 
     public class Component : Object
