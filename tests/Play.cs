@@ -130,14 +130,17 @@ namespace Tests
 
         public JObject Last(string name) => Events.LastOrDefault(received => received.name == name).message;
 
+        /// Sends as this player, and frames until the message has come back.
         public void Send(string eventName, JObject data, bool asParticipation = true)
         {
+            var received = Events.Count;
             _pusher.OnPusherSended(new JObject
             {
                 ["event"] = eventName,
                 [asParticipation ? "participation" : "room"] = asParticipation ? $"api/participations/{Id}" : $"api/rooms/{Answer["room"]["id"]}",
                 ["data"] = data
             }, false);
+            Play.RunUntil(() => Events.Count > received);
             Play.Settle();
         }
     }

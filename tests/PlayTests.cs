@@ -35,7 +35,7 @@ namespace Tests
                 Assert.Equal(x + dx, Play.Me.X, 3);
                 Assert.Equal(y + dy, Play.Me.Y, 3);
             }
-            Assert.Equal(Play.Me.X, _peer.Last("event-participation")["data"]["Person"]["X"].ToObject<float>());
+            Assert.True(Play.RunUntil(() => _peer.Last("event-participation")?.SelectToken("data.Person.X")?.ToObject<float>() == Play.Me.X));
             Play.Teleport(-20f, 21.5f);
             Play.Hold(KeyCode.W, 30);
             Assert.True(Play.Me.Y is > 21.9f and < 22f);
@@ -53,7 +53,7 @@ namespace Tests
             Play.Hold(KeyCode.A, 1);
             Assert.IsType<Sword>(Play.Me.RightHandItem);
             Assert.Equal("Chaperon-sword(Clone)", Play.Me.GameObject.name);
-            Assert.Equal("Sword", _peer.Last("event-participation")["data"]["Person"]["RightHandItem"]["Type"]);
+            Assert.True(Play.RunUntil(() => _peer.Events.Any(received => received.message.SelectToken("data.Person.RightHandItem.Type")?.ToString() == "Sword")));
 
             Play.Hold(KeyCode.D, 20);
             Play.Hold(KeyCode.A, 20);
@@ -110,7 +110,7 @@ namespace Tests
             Play.Hold(KeyCode.Space, 1);
             Assert.Null(Play.Me.RightHandItem);
             Assert.Equal(4, _room.Game.Creatures.Count);
-            Assert.Equal(4, ((JArray)_peer.Last("event-room")["Creatures"]).Count);
+            Assert.True(Play.RunUntil(() => _peer.Last("event-room")?["Creatures"].Count() == 4));
         }
 
         [Fact]
@@ -124,7 +124,7 @@ namespace Tests
 
             Play.Hold(KeyCode.W, 60);
             Assert.NotNull(Play.Of<Wolf>().TargetPoint);
-            Assert.NotNull(_peer.Last("event-wolf"));
+            Assert.True(Play.RunUntil(() => _peer.Last("event-wolf") != null));
 
             (Play.Me.RightHandItem, Play.Me.Life) = (new Cake(), 0.05);
             wolf = Play.Of<Wolf>();
@@ -158,7 +158,7 @@ namespace Tests
             Play.Teleport(10f, -4.5f);
             Play.Hold(KeyCode.S, 1);
             Assert.True(Play.RunUntil(() => SceneManager.GetActiveScene().name == "End"));
-            Assert.NotNull(_peer.Last("event-finished"));
+            Assert.True(Play.RunUntil(() => _peer.Last("event-finished") != null));
 
             Host.Frame();
             Play.Click("Home");

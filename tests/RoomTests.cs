@@ -83,6 +83,7 @@ namespace Tests
             Application.Quit();
             Play.Settle();
             Assert.True(Room.Instance == null);
+            Assert.True(Play.RunUntil(() => peer.Last("event-room") != null));
             var shared = peer.Last("event-room")["Creatures"];
             Assert.All(shared, wolf => Assert.Equal(-1, wolf["FollowParticipation"].ToObject<int>()));
         }
