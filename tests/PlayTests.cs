@@ -120,7 +120,7 @@ namespace Tests
             Play.Hold(KeyCode.D, 1);
             var wolf = Play.Of<Wolf>();
             Assert.Equal((true, _room.myParticipationId, "Wolf-fight(Clone)"), (wolf.IsFighting, wolf.FollowParticipation, wolf.GameObject.name));
-            Assert.InRange(Play.Me.Life, 90, 99.9);
+            Assert.InRange(Play.Me.Life, 99, 99.9);
 
             Play.Hold(KeyCode.W, 60);
             Assert.NotNull(Play.Of<Wolf>().TargetPoint);

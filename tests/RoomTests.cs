@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Reflection;
 using App.Buildings;
 using App.Creatures;
 using App.Games;
@@ -79,6 +80,16 @@ namespace Tests
             peer.Send("event-disconnect", null);
             Assert.Single(room.participations);
             Assert.Equal((-1, false), (wolves[0].FollowParticipation, wolves[0].IsFighting));
+
+            var token = int.Parse(room.tokenText.text.Split(' ').Last());
+            var (late, other) = (new Peer(token), new Peer(token));
+            Assert.True(Play.RunUntil(() => room.participations.Count == 3));
+            // Two disconnects delivered before the next frame
+            var disconnect = typeof(Room).GetMethod("ReceivePusherMessageDisconnect", BindingFlags.NonPublic | BindingFlags.Instance);
+            disconnect.Invoke(room, new object[] { new JObject { ["id"] = late.Id } });
+            disconnect.Invoke(room, new object[] { new JObject { ["id"] = other.Id } });
+            Host.Frame();
+            Assert.Single(room.participations);
 
             Application.Quit();
             Play.Settle();

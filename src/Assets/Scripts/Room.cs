@@ -9,6 +9,7 @@ using App.Utils;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
@@ -37,7 +38,7 @@ namespace App.Global
         private PusherService _pusherService;
         
         /// <summary>Permet de garder en mémoire les Actions à jouer depuis le Thread Pusher pour éxcécuter le code dans le thread Unity</summary>
-        public Queue<Action> ActionsQueue = new();
+        public ConcurrentQueue<Action> ActionsQueue = new();
         /**<summary>Défini l'état du chargement de la room
          * Si l'utilisateur est le premier, la Room appelera l'API pour créer la Room.<br/>
          * On enchaînera avec la connexion à cette Room<br/>
@@ -297,10 +298,9 @@ namespace App.Global
          */
         private void ReceivePusherMessageDisconnect(JObject message)
         {
-            var index = GetIndexOfPlayer(message["id"].ToObject<int>());
-
             ActionsQueue.Enqueue(() =>
             {
+                var index = GetIndexOfPlayer(message["id"].ToObject<int>());
                 // Release des loups qu'il suivait
                 foreach (var wolf in Game.Creatures.Where(item => item is Wolf followingWolf && followingWolf.FollowParticipation == participations[index].Id).ToList())
                 {
@@ -528,9 +528,9 @@ namespace App.Global
          */
         void Update()
         {
-            while (ActionsQueue.Count > 0)
+            while (ActionsQueue.TryDequeue(out var action))
             {
-                ActionsQueue.Dequeue()();
+                action();
             }
 
             if (isLoaded)

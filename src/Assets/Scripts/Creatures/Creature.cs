@@ -60,6 +60,7 @@ namespace App.Creatures
             {
                 Interact(participation);
             }
+            CountInteraction++;
         }
 
         public virtual void Hit(Creature victim)
