@@ -71,7 +71,8 @@ namespace Tests
         public void DisconnectRemovesThePlayerAndQuitLetsGoOfTheWolves()
         {
             var room = Play.CreateRoom();
-            var peer = new Peer(int.Parse(room.tokenText.text.Split(' ').Last()));
+            var token = int.Parse(room.tokenText.text.Split(' ').Last());
+            var peer = new Peer(token);
             Play.RunUntil(() => room.participations.Count == 2);
             var wolves = room.Game.Creatures.OfType<Wolf>().ToList();
             (wolves[0].FollowParticipation, wolves[0].IsFighting) = (peer.Id, true);
@@ -81,7 +82,6 @@ namespace Tests
             Assert.Single(room.participations);
             Assert.Equal((-1, false), (wolves[0].FollowParticipation, wolves[0].IsFighting));
 
-            var token = int.Parse(room.tokenText.text.Split(' ').Last());
             var (late, other) = (new Peer(token), new Peer(token));
             Assert.True(Play.RunUntil(() => room.participations.Count == 3));
             // Two disconnects delivered before the next frame
