@@ -137,8 +137,8 @@ namespace App.Creatures
 
             var positionNext = Calculation.Move(GameObject, TargetPosition.x, TargetPosition.y, 3);
             
-            X = (float)positionNext.x;
-            Y = (float)positionNext.y;
+            X = positionNext.x;
+            Y = positionNext.y;
         }
     }
 }

@@ -123,8 +123,8 @@ namespace App.Creatures
                     else
                     {
                         var position = Calculation.Move(GameObject, TargetPoint.X, TargetPoint.Y, 2);
-                        X = (float)position.x;
-                        Y = (float)position.y;
+                        X = position.x;
+                        Y = position.y;
                     }
                 }
             }

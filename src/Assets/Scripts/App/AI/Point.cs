@@ -21,7 +21,7 @@ namespace App.AI
         public void Connect(Point other)
         {
             // Calculate distance and store it in both directions
-            float distance = (float)Math.Sqrt(Math.Pow((double)(this.X - other.X), 2) + Math.Pow(((double)(this.Y - other.Y)), 2));
+            float distance = (float)Math.Sqrt(Math.Pow(this.X - other.X, 2) + Math.Pow(this.Y - other.Y, 2));
             this.Neighbors[other] = distance;
             other.Neighbors[this] = distance;
         }
