@@ -329,7 +329,7 @@ namespace App.Global
 
             if (myParticipationId != participationId)
             {
-                var wolf = (Wolf)Game.Creatures.Find(item => item is Wolf castedWolf ? castedWolf.Id == downloadedWolf.Id : false);
+                var wolf = (Wolf)Game.Creatures.Find(item => item is Wolf castedWolf && castedWolf.Id == downloadedWolf.Id);
                 wolf.TargetPoint = downloadedWolf.TargetPoint;
             }
         }
@@ -360,7 +360,7 @@ namespace App.Global
         public async void OnApplicationQuit()
         {
             // Release des loups qu'il suivait
-            foreach (var wolf in Game.Creatures.Where(item => item is Wolf {FollowParticipation: var fullParticipation} fwolf ? fwolf.FollowParticipation == myParticipationId : false).ToList())
+            foreach (var wolf in Game.Creatures.Where(item => item is Wolf followingWolf && followingWolf.FollowParticipation == myParticipationId).ToList())
             {
                 if (wolf is Wolf wolfCasted)
                 {
