@@ -22,7 +22,6 @@ namespace App.Controller
             {
                 Auth.CreateDevice();   
             }
-            PlayerPrefs.SetString("Mode", Mode);
         }
     }
 }
