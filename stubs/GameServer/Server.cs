@@ -1,6 +1,6 @@
 // Stand-in for the game's backend (REST, API Platform style, HTTPS on 127.0.0.1:8000 with a self-signed certificate)
 // and for Pusher (protocol 7 over a websocket on 127.0.0.1:6001), in memory; written from the game's callers
-// (Request, Auth, Room, PusherService) and the contract in JOBS.md.
+// (Request, Auth, Room, PusherService).
 using System.Collections.Concurrent;
 using System.Net;
 using System.Net.WebSockets;
